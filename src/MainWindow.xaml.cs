@@ -303,8 +303,8 @@ namespace Configurator
         private void Calc_for_send()
             {
             // Builds the 82-word settings image in stm_flash from the boxes and backing fields,
-            // then the comma-separated text that Save writes. A parse error stops the method at
-            // that word; this covers an empty box and a negative number given to Convert.ToUInt16.
+            // then the comma-separated text that Save writes. A parse error, such as an empty
+            // box, stops the method at that word.
             // The error is logged and not rethrown, so callers carry on with whatever stm_flash
             // then holds.
             try
@@ -456,12 +456,12 @@ namespace Configurator
                                        (stopshimheret << 1) |
                                        heteron);
 
-                stm_flash[23] = Convert.ToUInt16(park_t.Text);
+                stm_flash[23] = Convert.ToInt16(park_t.Text);
                 // Offset by 10 before the byte cast, so 2 goes out as 12.
                 // discrept_fromstring_tosetup subtracts the 10 again.
                 stm_flash[23] = (byte)(stm_flash[23] + 10);
 
-                stm_flash[24] = Convert.ToUInt16(plugin_t.Text);
+                stm_flash[24] = Convert.ToInt16(plugin_t.Text);
                 stm_flash[24] = (byte)(stm_flash[24] + 10);
 
                 stm_flash[25] = Convert.ToUInt16(recup_4wd.Text);
