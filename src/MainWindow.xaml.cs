@@ -305,8 +305,7 @@ namespace Configurator
             // Builds the 82-word settings image in stm_flash from the boxes and backing fields,
             // then the comma-separated text that Save writes. A parse error, such as an empty
             // box, stops the method at that word.
-            // The error is logged and not rethrown, so callers carry on with whatever stm_flash
-            // then holds.
+            // The error is logged and rethrown, so callers neither send nor save a partial image.
             try
                 {
                 ulong temp_can_read;
@@ -531,6 +530,7 @@ namespace Configurator
             catch (Exception e)
                 {
                 LogMsg("Ошибка подготовки данных: " + e.Message);
+                throw;
                 }
             }
 
@@ -1992,8 +1992,7 @@ namespace Configurator
                 int wqelfcf = 1;
 
                    
-                // Calc_for_send logs its own errors and returns, so the words sent are whatever
-                // stm_flash holds afterwards.
+                // Calc_for_send rethrows its errors, so nothing is sent when a box fails.
                 Calc_for_send();
                 int fla = 0;
 
@@ -3228,6 +3227,9 @@ namespace Configurator
                         //открываем  КОМ-порт
                         _serialPort.Open();
                         readThread.Start();
+                        // Read runs once and must end before the init commands, so that it takes
+                        // none of their replies.
+                        readThread.Join();
 
 
                         Thread.Sleep(100);
@@ -3364,6 +3366,10 @@ namespace Configurator
             catch (Exception i)
                 {
                 MessageBox.Show("Ошибка подключения к порту: " + i.Message);
+                if (_serialPort != null && _serialPort.IsOpen)
+                    {
+                    _serialPort.Close();
+                    }
                 ConnectButton.IsEnabled = true;
                 DisconnectButton.IsEnabled = false;
                 ReadButton.IsEnabled = false;
