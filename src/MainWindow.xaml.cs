@@ -3366,10 +3366,8 @@ namespace Configurator
             catch (Exception i)
                 {
                 MessageBox.Show("Ошибка подключения к порту: " + i.Message);
-                if (_serialPort != null && _serialPort.IsOpen)
-                    {
-                    _serialPort.Close();
-                    }
+                // Closes the port opened above, so that Connect can open it again.
+                DIS_COMports(sender, e);
                 ConnectButton.IsEnabled = true;
                 DisconnectButton.IsEnabled = false;
                 ReadButton.IsEnabled = false;
