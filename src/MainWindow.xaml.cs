@@ -1558,22 +1558,22 @@ namespace Configurator
         //чтение из COM-порта, данных настроек от 07b0-07b5
         private int read_1()
             {
-            string rdf = "065E12";
-            string ssd = "";
-            int wqelfcf = 1;
+            string request = "065E12";
+            string answer = "";
+            int answer_ok = 1;
 
 
-            ssd = writeELM(rdf + "\r");
+            answer = writeELM(request + "\r");
             Thread.Sleep(800);
             //пройдемся по каждому найденному блоку
 
-            if (ssd != null)
+            if (answer != null)
                 {
                 // The ATH1 and ATS0 sent on connect make each reply line start with the 7BB
                 // identifier with no spaces. The identifier and its data then form one \w run, and
                 // this pattern captures that run.
                 Regex g = new Regex(@"7BB(\w*)", RegexOptions.Compiled);
-                MatchCollection ma = g.Matches(ssd);
+                MatchCollection ma = g.Matches(answer);
                 byte read_answer = 0;
                 
                 byte[] read_can = new byte[8];
@@ -1665,7 +1665,7 @@ namespace Configurator
                 // 1..5. A repeated frame overwrites its words and still counts once.
                 if (read_answer == 0b00011111)
                     { 
-                    wqelfcf = 1;
+                    answer_ok = 1;
                     if ((stm_flash[22] & 0b00000010) > 0)
                         {
                         stm_flash[22] &= 0b1111_1101;
@@ -1677,32 +1677,32 @@ namespace Configurator
                     }
                 else
                     {
-                    wqelfcf = 0;
+                    answer_ok = 0;
                     }
                 }
             else
                 {
-                wqelfcf = 0;
+                answer_ok = 0;
                 }
-            return (wqelfcf);
+            return (answer_ok);
             }
 
         //чтение из COM-порта, данных настроек от 07b6-07bb
         private int read_2()
             {
-            string rdf = "065E13";
-            string ssd = "";
-            int wqelfcf = 1;
+            string request = "065E13";
+            string answer = "";
+            int answer_ok = 1;
 
-            ssd = writeELM(rdf + "\r");
+            answer = writeELM(request + "\r");
 
             Thread.Sleep(900);
             //пройдемся по каждому найденному блоку
 
-            if (ssd != null)
+            if (answer != null)
                 {
                 Regex g = new Regex(@"7BB(\w*)", RegexOptions.Compiled);
-                MatchCollection ma = g.Matches(ssd);
+                MatchCollection ma = g.Matches(answer);
                 byte read_answer = 0;
                 
                 byte[] read_can = new byte[8];
@@ -1815,18 +1815,18 @@ namespace Configurator
                 // All eight curve frames are required; 0b11111111 stands for indices 1..8.
                 if (read_answer == 0b11111111)
                     {
-                    wqelfcf = 1;
+                    answer_ok = 1;
                     }
                 else
                     {
-                    wqelfcf = 0;
+                    answer_ok = 0;
                     }
                 }
             else
                 {
-                wqelfcf = 0;
+                answer_ok = 0;
                 }
-            return (wqelfcf);
+            return (answer_ok);
             }
 
         //чтение из COM-порта, данных настроек от 07C0
@@ -1834,18 +1834,18 @@ namespace Configurator
             {
             // Unlike read_1 and read_2, this accepts any reply, even one with no 7BB line. It
             // returns 0 only when writeELM returned null.
-            string rdf = "065E14";
-            string ssd = "";
-            int wqelfcf = 1;
+            string request = "065E14";
+            string answer = "";
+            int answer_ok = 1;
 
-            ssd = writeELM(rdf + "\r");
+            answer = writeELM(request + "\r");
             Thread.Sleep(200);
             //пройдемся по каждому найденному блоку
 
-            if (ssd != null)
+            if (answer != null)
                 {
                 Regex g = new Regex(@"7BB(\w*)", RegexOptions.Compiled);
-                MatchCollection ma = g.Matches(ssd);
+                MatchCollection ma = g.Matches(answer);
                 
                 byte[] read_can = new byte[8];
                 for (int i = 0; i < ma.Count; i++)
@@ -1872,26 +1872,26 @@ namespace Configurator
                 }
             else
                 {
-                wqelfcf = 0;
+                answer_ok = 0;
                 }
-            return (wqelfcf);
+            return (answer_ok);
             }
 
         //чтение из COM-порта, данных настроек от 07C1
         private int read_4()
             {
-            string rdf = "065E15";
-            string ssd = "";
-            int wqelfcf = 1;
+            string request = "065E15";
+            string answer = "";
+            int answer_ok = 1;
 
-            ssd = writeELM(rdf + "\r");
+            answer = writeELM(request + "\r");
             Thread.Sleep(200);
             //пройдемся по каждому найденному блоку
 
-            if (ssd != null)
+            if (answer != null)
                 {
                 Regex g = new Regex(@"7BB(\w*)", RegexOptions.Compiled);
-                MatchCollection ma = g.Matches(ssd);
+                MatchCollection ma = g.Matches(answer);
                 
                 byte[] read_can = new byte[8];
                 for (int i = 0; i < ma.Count; i++)
@@ -1925,26 +1925,26 @@ namespace Configurator
                 }
             else
                 {
-                wqelfcf = 0;
+                answer_ok = 0;
                 }
-            return (wqelfcf);
+            return (answer_ok);
             }
 
         //чтение из COM-порта, данных настроек от 07C2
         private int read_5()
             {
-            string rdf = "065E16";
-            string ssd = "";
-            int wqelfcf = 1;
+            string request = "065E16";
+            string answer = "";
+            int answer_ok = 1;
 
-            ssd = writeELM(rdf + "\r");
+            answer = writeELM(request + "\r");
             Thread.Sleep(200);
             //пройдемся по каждому найденному блоку
 
-            if (ssd != null)
+            if (answer != null)
                 {
                 Regex g = new Regex(@"7BB(\w*)", RegexOptions.Compiled);
-                MatchCollection ma = g.Matches(ssd);
+                MatchCollection ma = g.Matches(answer);
                 
                 byte[] read_can = new byte[8];
                 for (int i = 0; i < ma.Count; i++)
@@ -1968,18 +1968,18 @@ namespace Configurator
                     // last one decides.
                     if (read_can[1] == 0x16)
                         {
-                        wqelfcf = 1;
+                        answer_ok = 1;
                         }
                     else
-                        wqelfcf = 0;
+                        answer_ok = 0;
 
                     }
                 }
             else
                 {
-                wqelfcf = 0;
+                answer_ok = 0;
                 }
-            return (wqelfcf);
+            return (answer_ok);
             }
 
         //запись настроек в устройство через COM-порт
@@ -1987,9 +1987,9 @@ namespace Configurator
             {
             try
                 {
-                string rdf;
-                string ssd;
-                int wqelfcf = 1;
+                string request;
+                string answer;
+                int answer_ok = 1;
 
                    
                 // Calc_for_send rethrows its errors, so nothing is sent when a box fails.
@@ -1998,8 +1998,8 @@ namespace Configurator
 
                 //рабочие IDы BMSTimer
 
-                rdf = "065E1100FFFF";
-                ssd = "";
+                request = "065E1100FFFF";
+                answer = "";
 
                 int scrC = 0;
 
@@ -2007,19 +2007,19 @@ namespace Configurator
                 // value as four upper-case hex digits. Word 0 has its index 00 written into the
                 // literal. A value above 0xFFFF would print more digits; the field limits keep
                 // every word below that.
-                rdf += stm_flash[scrC].ToString("x4").ToUpper();
+                request += stm_flash[scrC].ToString("x4").ToUpper();
 
 
                 // системные команды ELM327
                 writeELM("065e11\r");
                 Thread.Sleep(300);
 
-                ssd = writeELM(rdf + "\r");
+                answer = writeELM(request + "\r");
 
-                if (ssd != null)
+                if (answer != null)
                     {
                     Regex g = new Regex(@"7BB(\w*)", RegexOptions.Compiled);
-                    MatchCollection ma = g.Matches(ssd);
+                    MatchCollection ma = g.Matches(answer);
                     
                     // The device must echo the whole request after its 7BB identifier. Only the
                     // first matching line is compared. A mismatch marks the whole write as failed,
@@ -2028,19 +2028,19 @@ namespace Configurator
                         {
                         // Прочтем блок
 
-                        if (rdf != ma[0].Groups[1].Value)
+                        if (request != ma[0].Groups[1].Value)
                             {
-                            wqelfcf = 0;
+                            answer_ok = 0;
                             }
                         }
                     else
                         {
-                        wqelfcf = 0;
+                        answer_ok = 0;
                         }
                     }
                 else
                     {
-                    wqelfcf = 0;
+                    answer_ok = 0;
                     }
 
                 fla = 1;
@@ -2053,52 +2053,52 @@ namespace Configurator
                         fla = 50;
                         }
                     Thread.Sleep(100);
-                    rdf = "065E11";
+                    request = "065E11";
                     // x2 gives two hex digits, so word 50 goes out as index 32 and word 81 as 51.
-                    rdf += fla.ToString("x2").ToUpper();
-                    rdf += "FFFF";
-                    ssd = "";
-                    rdf += stm_flash[fla].ToString("x4").ToUpper();
+                    request += fla.ToString("x2").ToUpper();
+                    request += "FFFF";
+                    answer = "";
+                    request += stm_flash[fla].ToString("x4").ToUpper();
 
 
 
-                    ssd = writeELM(rdf + "\r");
+                    answer = writeELM(request + "\r");
 
-                    if (ssd != null)
+                    if (answer != null)
                         {
                         Regex g = new Regex(@"7BB(\w*)", RegexOptions.Compiled);
-                        MatchCollection ma = g.Matches(ssd);
+                        MatchCollection ma = g.Matches(answer);
                         // Прочтем блок
                         if (ma.Count > 0)
                             {
-                            if (rdf != ma[0].Groups[1].Value)
+                            if (request != ma[0].Groups[1].Value)
                                 {
-                                wqelfcf = 0;
+                                answer_ok = 0;
                                 }
                             }
                         else
                             {
-                            wqelfcf = 0;
+                            answer_ok = 0;
                             }
                         }
                     else
                         {
-                        wqelfcf = 0;
+                        answer_ok = 0;
                         }
                     }
                 Thread.Sleep(100);
                 // Sent after all the words; its reply is not checked.
-                rdf = "065E11C9";
-                ssd = "";
-                writeELM(rdf + "\r");
+                request = "065E11C9";
+                answer = "";
+                writeELM(request + "\r");
                 Thread.Sleep(100);
                 // The log is replaced with OK or F.
-                if (wqelfcf == 1) {
+                if (answer_ok == 1) {
                     LogBox.Text = "OK";
                    } else {
                     LogBox.Text = "F";
                 }
-                return (wqelfcf);
+                return (answer_ok);
                 }
                 catch (Exception e)
                 {
@@ -3192,7 +3192,7 @@ namespace Configurator
                 int n = 0;
                 // Проверим порты
                 ports = SerialPort.GetPortNames();
-                string sssss;
+                string answer;
                 int comport_find_flag = 0;
                 // With nothing selected, SelectedItem is null and ToString throws into the catch
                 // below, which resets the buttons.
@@ -3241,121 +3241,121 @@ namespace Configurator
                                 // that does not end with the ELM327 '>' prompt leaves n unchanged,
                                 // so all later steps are skipped. The ATRV line at the end is sent
                                 // either way.
-                                sssss = writeELM("ATE1\r"); // включаем ECHO
-                                if (sssss.EndsWith(">")) { n++; }
+                                answer = writeELM("ATE1\r"); // включаем ECHO
+                                if (answer.EndsWith(">")) { n++; }
                             }
 
                         if (n == 1)
                             {
                                 // ATZ resets the adapter to its defaults, so every setting below
                                 // must come after it. n advances here without checking the reply.
-                                sssss = writeELM("ATZ\r");
+                                answer = writeELM("ATZ\r");
                                 n++;
                             }
 
                         if (n == 2)
                             {
-                                sssss = writeELM("ATE0\r"); //выключаем echo
+                                answer = writeELM("ATE0\r"); //выключаем echo
                                 n++;
                             }
 
                         if (n == 3)
                             {
-                                sssss = writeELM("ATL0\r");
-                                if (sssss.EndsWith(">")) { n++; }
+                                answer = writeELM("ATL0\r");
+                                if (answer.EndsWith(">")) { n++; }
                             }
 
                         if (n == 4)
                             {
-                                sssss = writeELM("ATI\r");
-                                if (sssss.EndsWith(">")) { n++; }
+                                answer = writeELM("ATI\r");
+                                if (answer.EndsWith(">")) { n++; }
                             }
 
                         if (n == 5)
                             {
-                                sssss = writeELM("STI\r");
-                                if (sssss.EndsWith(">")) { n++; }
+                                answer = writeELM("STI\r");
+                                if (answer.EndsWith(">")) { n++; }
                             }
 
                         if (n == 6)
                             {
-                                sssss = writeELM("VTVERS\r");
-                                if (sssss.EndsWith(">")) { n++; }
+                                answer = writeELM("VTVERS\r");
+                                if (answer.EndsWith(">")) { n++; }
                             }
 
 
                         // settings send message
                         if (n == 7)
                             {
-                                sssss = writeELM("ATSP6\r");
-                                if (sssss.EndsWith(">")) { n++; }
+                                answer = writeELM("ATSP6\r");
+                                if (answer.EndsWith(">")) { n++; }
                             }
                         if (n == 8)
                             {
                                 // Headers on, with spaces off from ATS0 below, make each reply
                                 // line start with the 7BB identifier that the read and write
                                 // parsers search for.
-                                sssss = writeELM("ATH1\r");
-                                if (sssss.EndsWith(">")) { n++; }
+                                answer = writeELM("ATH1\r");
+                                if (answer.EndsWith(">")) { n++; }
                             }
                         if (n == 9)
                             {
-                                sssss = writeELM("ATS0\r");
-                                if (sssss.EndsWith(">")) { n++; }
+                                answer = writeELM("ATS0\r");
+                                if (answer.EndsWith(">")) { n++; }
                             }
                         if (n == 10)
                             {
                                 // With CAN auto formatting off, data bytes are sent and shown raw,
                                 // so each reply line holds all eight data bytes that the parsers
                                 // split.
-                                sssss = writeELM("ATCAF0\r");
-                                if (sssss.EndsWith(">")) { n++; }
+                                answer = writeELM("ATCAF0\r");
+                                if (answer.EndsWith(">")) { n++; }
                             }
 
                         // adress
                         if (n == 11)
                             {
-                                sssss = writeELM("ATSH797\r");
-                                if (sssss.EndsWith(">")) { n++; }
+                                answer = writeELM("ATSH797\r");
+                                if (answer.EndsWith(">")) { n++; }
                             }
 
                         if (n == 12)
                             {
-                                sssss = writeELM("ATFCSH797\r");
-                                if (sssss.EndsWith(">")) { n++; }
+                                answer = writeELM("ATFCSH797\r");
+                                if (answer.EndsWith(">")) { n++; }
 
                             }
                         if (n == 13)
                             {
-                                sssss = writeELM("ATFCSD30000A\r");
-                                if (sssss.EndsWith(">")) { n++; }
+                                answer = writeELM("ATFCSD30000A\r");
+                                if (answer.EndsWith(">")) { n++; }
                             }
                         if (n == 14)
                             {
-                                sssss = writeELM("ATFCSM1\r");
-                                if (sssss.EndsWith(">")) { n++; }
+                                answer = writeELM("ATFCSM1\r");
+                                if (answer.EndsWith(">")) { n++; }
                             }
 
                         if (n == 15)
                             {
                                 // This ATSH replaces the header set above, and requests go out
                                 // with this last one.
-                                sssss = writeELM("ATSH79B\r");
-                                if (sssss.EndsWith(">")) { n++; }
+                                answer = writeELM("ATSH79B\r");
+                                if (answer.EndsWith(">")) { n++; }
                             }
 
                         if (n == 16)
                             {
-                                sssss = writeELM("ATFCSH79B\r");
+                                answer = writeELM("ATFCSH79B\r");
                                 // n returns to 0 after the last step.
-                                if (sssss.EndsWith(">")) { n = 0; }
+                                if (answer.EndsWith(">")) { n = 0; }
                             }
 
 
-                        sssss = "Connected OK\n " + writeELM("ATRV\r");
+                        answer = "Connected OK\n " + writeELM("ATRV\r");
 
                         // Replaces the log with the connect result.
-                        LogBox.Text = (Convert.ToString(sssss) +"\n"); //Выводим информацию 
+                        LogBox.Text = (Convert.ToString(answer) +"\n"); //Выводим информацию 
                     
                     }
                 else
@@ -3417,36 +3417,36 @@ namespace Configurator
 
                 // Uses the same request and echo check as WriteData: the reply counts only if the
                 // text after 7BB equals the command sent.
-                string ssd = "065E11CBFFFF1234";
-                string rdf = "";
-                int wqelfcf = 1;
+                string request = "065E11CBFFFF1234";
+                string answer = "";
+                int answer_ok = 1;
                 writeELM("065e11CB\r");
                 Thread.Sleep(300);
-                rdf = writeELM(ssd + "\r");
+                answer = writeELM(request + "\r");
 
-                if (rdf != null)
+                if (answer != null)
                 {
                     Regex g = new Regex(@"7BB(\w*)", RegexOptions.Compiled);
-                    MatchCollection ma = g.Matches(rdf);
+                    MatchCollection ma = g.Matches(answer);
                     if (ma.Count > 0)
                     {
-                        if (ssd != ma[0].Groups[1].Value)
+                        if (request != ma[0].Groups[1].Value)
                         {
-                            wqelfcf = 0;
+                            answer_ok = 0;
                         }
                     }
                     else
                     {
-                        wqelfcf = 0;
+                        answer_ok = 0;
                     }
                 }
                 else
                 {
-                    wqelfcf = 0;
+                    answer_ok = 0;
                 }
 
                 Thread.Sleep(300);
-                if (wqelfcf == 1)
+                if (answer_ok == 1)
                 {
                     LogBox.Text = "OK";
                     MessageBox.Show("Сброс произведен", "",
