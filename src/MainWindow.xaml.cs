@@ -1447,86 +1447,86 @@ namespace Configurator
             try
                 {
                 // Sends the five read requests in order. read_1, read_2, read_4 and read_5 each
-                // get one retry after a one second pause. Once tet is 0, the && skips every later
-                // request, but the pauses still run.
-                int tet = 1;
+                // get one retry after a one second pause. Once read_ok is 0, the && skips every
+                // later request, but the pauses still run.
+                int read_ok = 1;
 
                 // системные команды ELM327
                 if (read_1() == 1)
                     {
-                    tet = 1;
+                    read_ok = 1;
                     }
                 else
                     {
                     Thread.Sleep(1000);
                     if (read_1() == 1)
                         {
-                        tet = 1;
+                        read_ok = 1;
                         }
                     else
                         {
-                        tet = 0;
+                        read_ok = 0;
                         }
                     }
 
                 Thread.Sleep(100);
-                if ((tet == 1) && (read_2() == 1))
+                if ((read_ok == 1) && (read_2() == 1))
                     {
-                    tet = 1;
+                    read_ok = 1;
                     }
                 else
                     {
                     Thread.Sleep(1000);
-                    if ((tet == 1) && (read_2() == 1))
+                    if ((read_ok == 1) && (read_2() == 1))
                         {
-                        tet = 1;
+                        read_ok = 1;
                         }
                     else
                         {
-                        tet = 0;
+                        read_ok = 0;
                         }
                     }
                 Thread.Sleep(100);
-                // read_3 is always sent, and its result does not touch tet, so a missing ID reply
-                // does not fail the read.
+                // read_3 is always sent, and its result does not touch read_ok, so a missing ID
+                // reply does not fail the read.
                 read_3();
-                if ((tet == 1) && (read_4() == 1))
+                if ((read_ok == 1) && (read_4() == 1))
                     {
-                    tet = 1;
+                    read_ok = 1;
                     }
                 else
                     {
                     Thread.Sleep(1000);
-                    if ((tet == 1) && (read_4() == 1))
+                    if ((read_ok == 1) && (read_4() == 1))
                         {
-                        tet = 1;
+                        read_ok = 1;
                         }
                     else
                         {
-                        tet = 0;
+                        read_ok = 0;
                         }
                     }
                 Thread.Sleep(100);
-                if ((tet == 1) && (read_5() == 1))
+                if ((read_ok == 1) && (read_5() == 1))
                     {
-                    tet = 1;
+                    read_ok = 1;
                     }
                 else
                     {
                     Thread.Sleep(1000);
-                    if ((tet == 1) && (read_5() == 1))
+                    if ((read_ok == 1) && (read_5() == 1))
                         {
-                        tet = 1;
+                        read_ok = 1;
                         }
                     else
                         {
-                        tet = 0;
+                        read_ok = 0;
                         }
                     }
 
                 Thread.Sleep(100);
-                // Runs whatever tet is. Words from frames that did not arrive keep their earlier
-                // values.
+                // Runs whatever read_ok is. Words from frames that did not arrive keep their
+                // earlier values.
                 discrept_fromstring_tosetup(0);
                 Thread.Sleep(1000);
                 // The second pass is needed because handlers run in the first pass. A curve radio
@@ -1535,7 +1535,7 @@ namespace Configurator
                 // and the other boxes keep the stored values.
                 discrept_fromstring_tosetup(0);
 
-                if (tet == 1)
+                if (read_ok == 1)
                     {
                     // Replaces the whole log text rather than appending to it.
                     LogBox.Text = "OK";
@@ -1994,20 +1994,18 @@ namespace Configurator
                    
                 // Calc_for_send rethrows its errors, so nothing is sent when a box fails.
                 Calc_for_send();
-                int fla = 0;
+                int word = 0;
 
                 //рабочие IDы BMSTimer
 
                 request = "065E1100FFFF";
                 answer = "";
 
-                int scrC = 0;
-
                 // Request format: "065E11", the word index as two hex digits, "FFFF", then the
                 // value as four upper-case hex digits. Word 0 has its index 00 written into the
                 // literal. A value above 0xFFFF would print more digits; the field limits keep
                 // every word below that.
-                request += stm_flash[scrC].ToString("x4").ToUpper();
+                request += stm_flash[0].ToString("x4").ToUpper();
 
 
                 // системные команды ELM327
@@ -2043,22 +2041,22 @@ namespace Configurator
                     answer_ok = 0;
                     }
 
-                fla = 1;
-                for (; fla < 82; fla++)
+                word = 1;
+                for (; word < 82; word++)
                     {
                     // Words 30..49 are skipped: after 29 the index jumps to 50, so the curve, ID,
                     // SOH/HX and heater words 50..81 follow directly.
-                    if (fla == 30)
+                    if (word == 30)
                         {
-                        fla = 50;
+                        word = 50;
                         }
                     Thread.Sleep(100);
                     request = "065E11";
                     // x2 gives two hex digits, so word 50 goes out as index 32 and word 81 as 51.
-                    request += fla.ToString("x2").ToUpper();
+                    request += word.ToString("x2").ToUpper();
                     request += "FFFF";
                     answer = "";
-                    request += stm_flash[fla].ToString("x4").ToUpper();
+                    request += stm_flash[word].ToString("x4").ToUpper();
 
 
 
@@ -3475,10 +3473,10 @@ namespace Configurator
         {
             LogBox.Text = "";
             popitki_flash = 3;
-            int uk = WriteData();
+            int write_ok = WriteData();
             // Recomputes the shown voltages from the boxes after sending.
             calk_alvolt();
-            if (uk == 1)
+            if (write_ok == 1)
                 {
                 MessageBox.Show("Запись завершена", "",
                                                         MessageBoxButton.OK, MessageBoxImage.Information);
