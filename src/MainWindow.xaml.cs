@@ -658,45 +658,45 @@ namespace Configurator
                 {
                 byte f_pod=1;
                 // настройка кнопок батареи 1 ки
-                int flags1 = 0;
-                int flags2 = 0;
+                int napalVVB1 = 0;
+                int napalVVB2 = 0;
                 // Decodes words 1 and 2 with the same three-bit fields that Calc_for_send packs.
-                int flags4 = stm_flash[1] & 7; //настройка батареи 1ки
-                int flags5 = (stm_flash[1] >> 3) & 7; //настройка датчика тока 1ки
-                int flags6 = (stm_flash[1] >> 6) & 7; //настройка датчика температуры 1ки
-                int flags7 = (stm_flash[1] >> 9) & 7; //настройка датчика напряжения ячеек 1ки
+                int vvb1_code = stm_flash[1] & 7; //настройка батареи 1ки
+                int cur1_code = (stm_flash[1] >> 3) & 7; //настройка датчика тока 1ки
+                int temp1_code = (stm_flash[1] >> 6) & 7; //настройка датчика температуры 1ки
+                int cells1_code = (stm_flash[1] >> 9) & 7; //настройка датчика напряжения ячеек 1ки
 
-                int flags8 = (stm_flash[2] & 7); //настройка батареи 2ки
-                int flags9 = (stm_flash[2] >> 3) & 7; //настройка датчика тока 2ки
-                int flags10 = (stm_flash[2] >> 6) & 7; //настройка датчика температуры 2ки
-                int flags11 = (stm_flash[2] >> 9) & 7; //настройка датчика напряжения ячеек 2ки
+                int vvb2_code = (stm_flash[2] & 7); //настройка батареи 2ки
+                int cur2_code = (stm_flash[2] >> 3) & 7; //настройка датчика тока 2ки
+                int temp2_code = (stm_flash[2] >> 6) & 7; //настройка датчика температуры 2ки
+                int cells2_code = (stm_flash[2] >> 9) & 7; //настройка датчика напряжения ячеек 2ки
                 // корректировка температуры
-                int flags12 = (stm_flash[10]);
-                int flags12a = (stm_flash[14]);
+                int tempcor1_code = (stm_flash[10]);
+                int tempcor2_code = (stm_flash[14]);
 
                 // startV is set here first. A curve radio that becomes checked further down resets
                 // it to 550 through krivTodispl, which is why callers run this method twice.
                 startV.Text = Convert.ToString(stm_flash[6]);
 
                 // помощь при включении
-                byte dfa = 0;
+                byte help_paused = 0;
                 // Help dialogs are off while controls are set, because each IsChecked change runs
                 // its handler. help is restored at the end.
                 if (help == 1)
                     {
                     help = 0;
-                    dfa = 1;
+                    help_paused = 1;
                     }
 
                 // Word 0 holds total capacity times 35, and word 11 holds battery 1's share in
                 // percent, hence the division by 3500. Example: 6300 and 100 give 180 and 0.
-                flags1 = stm_flash[0] * stm_flash[11] / 3500;
-                flags2 = stm_flash[0] * (100 - stm_flash[11]) / 3500;
-                ahvvb.Text = Convert.ToString(flags1);
-                ahvvb2.Text = Convert.ToString(flags2);
+                napalVVB1 = stm_flash[0] * stm_flash[11] / 3500;
+                napalVVB2 = stm_flash[0] * (100 - stm_flash[11]) / 3500;
+                ahvvb.Text = Convert.ToString(napalVVB1);
+                ahvvb2.Text = Convert.ToString(napalVVB2);
 
                 // настройка первой кнопки
-                switch (flags4)  // настройка батареи
+                switch (vvb1_code)  // настройка батареи
                     {
                     // Checking a radio runs its Checked handler, and that handler is what sets
                     // vvb1 and the other backing fields. A radio that is already checked raises no
@@ -735,7 +735,7 @@ namespace Configurator
                     }
 
                 // 1 кнопка
-                switch (flags5) //настройка датчика тока
+                switch (cur1_code) //настройка датчика тока
                     {
                     case 1:
                         {
@@ -750,7 +750,7 @@ namespace Configurator
                     }
 
 
-                switch (flags6)  // настройка датчика температуры
+                switch (temp1_code)  // настройка датчика температуры
                     {
                     case 1:
                         {
@@ -764,7 +764,7 @@ namespace Configurator
                         break;
                     }
 
-                switch (flags7)  // настройка датчика напряжения
+                switch (cells1_code)  // настройка датчика напряжения
                     {
                     case 1:
                         {
@@ -780,7 +780,7 @@ namespace Configurator
 
                 // 2 кнопка
                 // корректировка температуры
-                switch (flags12)  // настройка корректировки датчика температуры
+                switch (tempcor1_code)  // настройка корректировки датчика температуры
                     {
                     // Codes 20..30 stand for -5..+5, with 25 meaning no correction, as in the
                     // RadioButton_Checked_tcor handlers.
@@ -841,7 +841,7 @@ namespace Configurator
                         break;
                     }
 
-                switch (flags8)  // настройка 2 кнопок батареи
+                switch (vvb2_code)  // настройка 2 кнопок батареи
                     {
                     case 0:
                         {
@@ -875,7 +875,7 @@ namespace Configurator
                         break;
                     }
 
-                switch (flags9)  // настройка датчика тока
+                switch (cur2_code)  // настройка датчика тока
                     {
                     case 0:
                         {
@@ -894,7 +894,7 @@ namespace Configurator
                         break;
                     }
 
-                switch (flags10)  // настройка датчика температуры
+                switch (temp2_code)  // настройка датчика температуры
                     {
                     case 0:
                         {
@@ -913,7 +913,7 @@ namespace Configurator
                         break;
                     }
 
-                switch (flags11)  // настройка датчика напряжения ячеек
+                switch (cells2_code)  // настройка датчика напряжения ячеек
                     {
                     case 0:
                         {
@@ -933,7 +933,7 @@ namespace Configurator
                     }
 
                 // коректировка была в 2 кнопке
-                switch (flags12a)  // настройка корректировки датчика температуры
+                switch (tempcor2_code)  // настройка корректировки датчика температуры
                     {
                     case 20:
                         {
@@ -1391,10 +1391,10 @@ namespace Configurator
 
 
                 // помощь при чтении
-                if (dfa == 1)
+                if (help_paused == 1)
                     {
                         help = 1;
-                        dfa = 0;
+                        help_paused = 0;
                     }
 
                 if (com == 1)
@@ -2404,11 +2404,11 @@ namespace Configurator
             vvb2 = 2;
             // help is cleared while the sensor defaults are checked, so the sensor handlers stay
             // silent. This battery's own message above is still shown, and help is restored below.
-            byte gdr = 0;
+            byte help_paused = 0;
             if (help == 1)
                 {
                 help = 0;
-                gdr = 1;
+                help_paused = 1;
                 }
             // Picking any battery 2 type resets its sensors to no current sensor, CAN2 temperature
             // and CAN2 cells.
@@ -2417,10 +2417,10 @@ namespace Configurator
             RBCAN2cellsensvvb2.IsChecked = true;
 
 
-            if (gdr == 1)
+            if (help_paused == 1)
                 {
                 help = 1;
-                gdr = 0;
+                help_paused = 0;
                 }
             }
 
@@ -2428,21 +2428,21 @@ namespace Configurator
             {
             if (help == 1) { System.Windows.MessageBox.Show("Внимание! выбираем данный пункт, только если у вас установлена доплонительная батарея.  Если мешают советы, уберите галочку Help.", "", MessageBoxButton.OK, MessageBoxImage.Information); }
             vvb2 = 3;
-            byte gdr = 0;
+            byte help_paused = 0;
             if (help == 1)
                 {
                 help = 0;
-                gdr = 1;
+                help_paused = 1;
                 }
             RBnocursensvvb2.IsChecked = true;
             RBCAN2tempsensvvb2.IsChecked = true; // по умолчанию, если у нас выставлено применять датчики штатных блоков ISA, то мы включаем и показ данных
             RBCAN2cellsensvvb2.IsChecked = true;
 
 
-            if (gdr == 1)
+            if (help_paused == 1)
                 {
                 help = 1;
-                gdr = 0;
+                help_paused = 0;
                 }
             }
 
@@ -2450,21 +2450,21 @@ namespace Configurator
             {
             if (help == 1) { System.Windows.MessageBox.Show("Внимание! выбираем данный пункт, только если у вас установлена доплонительная батарея.  Если мешают советы, уберите галочку Help.", "", MessageBoxButton.OK, MessageBoxImage.Information); }
             vvb2 = 4;
-            byte gdr = 0;
+            byte help_paused = 0;
             if (help == 1)
                 {
                 help = 0;
-                gdr = 1;
+                help_paused = 1;
                 }
             RBnocursensvvb2.IsChecked = true;
             RBCAN2tempsensvvb2.IsChecked = true; // по умолчанию, если у нас выставлено применять датчики штатных блоков ISA, то мы включаем и показ данных
             RBCAN2cellsensvvb2.IsChecked = true;
 
 
-            if (gdr == 1)
+            if (help_paused == 1)
                 {
                 help = 1;
-                gdr = 0;
+                help_paused = 0;
                 }
             }
 
@@ -2472,21 +2472,21 @@ namespace Configurator
             {
             if (help == 1) { System.Windows.MessageBox.Show("Внимание! выбираем данный пункт, только если у вас установлена доплонительная батарея.  Если мешают советы, уберите галочку Help.", "", MessageBoxButton.OK, MessageBoxImage.Information); }
             vvb2 = 5;
-            byte gdr = 0;
+            byte help_paused = 0;
             if (help == 1)
                 {
                 help = 0;
-                gdr = 1;
+                help_paused = 1;
                 }
             RBnocursensvvb2.IsChecked = true;
             RBCAN2tempsensvvb2.IsChecked = true; // по умолчанию, если у нас выставлено применять датчики штатных блоков ISA, то мы включаем и показ данных
             RBCAN2cellsensvvb2.IsChecked = true;
 
 
-            if (gdr == 1)
+            if (help_paused == 1)
                 {
                 help = 1;
-                gdr = 0;
+                help_paused = 0;
                 }
             }
 
@@ -2494,21 +2494,21 @@ namespace Configurator
             {
             if (help == 1) { System.Windows.MessageBox.Show("Внимание! выбираем данный пункт, только если у вас установлена доплонительная батарея.  Если мешают советы, уберите галочку Help.", "", MessageBoxButton.OK, MessageBoxImage.Information); }
             vvb2 = 6;
-            byte gdr = 0;
+            byte help_paused = 0;
             if (help == 1)
                 {
                 help = 0;
-                gdr = 1;
+                help_paused = 1;
                 }
             RBnocursensvvb2.IsChecked = true;
             RBCAN2tempsensvvb2.IsChecked = true; // по умолчанию, если у нас выставлено применять датчики штатных блоков ISA, то мы включаем и показ данных
             RBCAN2cellsensvvb2.IsChecked = true;
 
 
-            if (gdr == 1)
+            if (help_paused == 1)
                 {
                 help = 1;
-                gdr = 0;
+                help_paused = 0;
                 }
             }
 
@@ -3019,10 +3019,10 @@ namespace Configurator
 
         private void Button_Default(object sender, RoutedEventArgs e)
         {
-            byte wr = 0;
+            byte help_paused = 0;
             // Help dialogs are suppressed while the defaults are applied, because every radio and
             // checkbox set here runs its handler.
-            if (help == 1) { help = 0; wr = 1; }
+            if (help == 1) { help = 0; help_paused = 1; }
             ahvvb.Text = "180";
             RBnmcBATvvb1.IsChecked = true;
             RBcan2lbcCURvvb1.IsChecked = true;
@@ -3092,8 +3092,8 @@ namespace Configurator
 
             RBbatidRussia.IsChecked = true;
 
-            if (wr == 1) {
-                help = 1; wr = 0;
+            if (help_paused == 1) {
+                help = 1; help_paused = 0;
             }
 
         }
