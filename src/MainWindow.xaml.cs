@@ -128,7 +128,7 @@ namespace Configurator
         byte customcelldw = 0;
         // стандартный маршрут файлу с настройками
         string seting_fileneme = "c:\\canbrige\\stm\\seting\\seting.txt";
-        string files1 = null;
+        string file_line = null;
 
         //мапы напряжений ячеек
 
@@ -308,7 +308,7 @@ namespace Configurator
             // The error is logged and rethrown, so callers neither send nor save a partial image.
             try
                 {
-                ulong temp_can_read;
+                ulong napalSum;
                 uint napalVVB1, napalVVB2, procentVVB1;
 
                 napalVVB1 = Convert.ToUInt16(ahvvb.Text);
@@ -317,14 +317,14 @@ namespace Configurator
                 // Total capacity of both batteries, sent in word 0 multiplied by 35. Each box is
                 // capped at 400, so the product is at most 28000 and fits the four hex digits
                 // WriteData sends.
-                temp_can_read = (napalVVB1 + napalVVB2);
+                napalSum = (napalVVB1 + napalVVB2);
 
                 // Share of battery 1 in whole percent, truncated. If both boxes are 0, this
                 // divides by zero and the method stops here. Example: 120 and 60 give 6300 in word
                 // 0 and 66 %, which discrept_fromstring_tosetup turns back into 118 and 61.
-                procentVVB1 = ((napalVVB1 * 100) / ((uint)temp_can_read));
+                procentVVB1 = ((napalVVB1 * 100) / ((uint)napalSum));
 
-                stm_flash[0] = (int)temp_can_read * 35;
+                stm_flash[0] = (int)napalSum * 35;
 
                 stm_flash[1] = 0;
 
@@ -373,7 +373,7 @@ namespace Configurator
 
                 stm_flash[9] = 100; // поправка на заряд, не используется
 
-                stm_flash[10] = (byte)tempcor1;
+                stm_flash[10] = tempcor1;
 
                 stm_flash[11] = (int)procentVVB1;
 
@@ -394,15 +394,15 @@ namespace Configurator
 
                 stm_flash[13] = Convert.ToUInt16(plues100.Text);
 
-                stm_flash[14] = (byte)tempcor2;
+                stm_flash[14] = tempcor2;
 
                 // types of isolation
 
-                stm_flash[15] = (byte)isol;
+                stm_flash[15] = isol;
 
                 // up limit max cell volt
 
-                stm_flash[16] = (byte)cellUp;
+                stm_flash[16] = cellUp;
 
                 // increase plues percent
 
@@ -471,7 +471,7 @@ namespace Configurator
                 // 10, 14, 20 or 30.
                 stm_flash[27] = diagram_num;
 
-                stm_flash[29] = (byte)BIC_set;
+                stm_flash[29] = BIC_set;
 
                 // Only a custom curve is taken from the boxes here. For a preset, volt_percent
                 // already holds the table copied by its radio handler.
@@ -592,7 +592,7 @@ namespace Configurator
                 percent48.Text = Convert.ToString(volt_percent[48]);
                 percent49.Text = Convert.ToString(volt_percent[49]);
                 percent50.Text = Convert.ToString(volt_percent[50]);
-                startV.Text = Convert.ToString(550);
+                startV.Text = "550";
                 // calk_alvolt reads the boxes back into volt_percent, which leaves it unchanged
                 // here because they were just filled from it.
                 calk_alvolt();
@@ -1422,17 +1422,17 @@ namespace Configurator
             try
                 {
                 ports = SerialPort.GetPortNames();
-                string ff = "";
+                string port_names = "";
                 // The bound collection is cleared and refilled rather than replaced, so the
                 // ComboBox keeps its ItemsSource.
                 comPorts.Clear();
                 foreach (string item in SerialPort.GetPortNames())
                     {
-                    ff += item;
-                    ff += " ";
+                    port_names += item;
+                    port_names += " ";
                     comPorts.Add(item);
                     }
-                LogMsg("Обноружены порты:  " + ff);
+                LogMsg("Обноружены порты:  " + port_names);
                 }
             catch (Exception e)
                 {
@@ -1999,7 +1999,6 @@ namespace Configurator
                 //рабочие IDы BMSTimer
 
                 request = "065E1100FFFF";
-                answer = "";
 
                 // Request format: "065E11", the word index as two hex digits, "FFFF", then the
                 // value as four upper-case hex digits. Word 0 has its index 00 written into the
@@ -2055,7 +2054,6 @@ namespace Configurator
                     // x2 gives two hex digits, so word 50 goes out as index 32 and word 81 as 51.
                     request += word.ToString("x2").ToUpper();
                     request += "FFFF";
-                    answer = "";
                     request += stm_flash[word].ToString("x4").ToUpper();
 
 
@@ -2087,7 +2085,6 @@ namespace Configurator
                 Thread.Sleep(100);
                 // Sent after all the words; its reply is not checked.
                 request = "065E11C9";
-                answer = "";
                 writeELM(request + "\r");
                 Thread.Sleep(100);
                 // The log is replaced with OK or F.
@@ -3102,23 +3099,23 @@ namespace Configurator
         {
             try
             {
-                files1 = "";
+                file_line = "";
                 // Загрузка данных
                 using (System.IO.StreamReader sr = System.IO.File.OpenText(seting_fileneme))
                     {
                         // Only the first line of the file is used.
-                        files1 = sr.ReadLine();
+                        file_line = sr.ReadLine();
                     }
-                Regex date_i = new Regex(@"(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),", RegexOptions.Compiled);
+                Regex data_regex = new Regex(@"(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),(\w*),", RegexOptions.Compiled);
                 // If the line does not match, no word changes, and the current stm_flash is shown
                 // again.
-                MatchCollection date_o = date_i.Matches(files1);
-                for (int i = 0; i < date_o.Count; i++)
+                MatchCollection data_matches = data_regex.Matches(file_line);
+                for (int i = 0; i < data_matches.Count; i++)
                     {
                         // Only groups 1..82 are used, one per word.
                         for (int n = 0; n < 82; n++)
                         {
-                            decimal val = Convert.ToDecimal(date_o[i].Groups[n + 1].Value);
+                            decimal val = Convert.ToDecimal(data_matches[i].Groups[n + 1].Value);
                             // The value goes through decimal, then UInt32; a negative or
                             // non-numeric field throws and ends the load in the catch below.
                             stm_flash[n] = (int)Convert.ToUInt32(val);
